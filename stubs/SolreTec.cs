@@ -23,14 +23,14 @@ namespace SolreTec.Common.Tools.Indexing
 
     public abstract class AIndexedBinder : MonoBehaviourPath, IIndexed
     {
-        private int _index;
+        private int _index = -1;
 
         public int Index
         {
             get => _index;
             set
             {
-                if (_index > 0)
+                if (_index >= 0)
                 {
                     Unbind();
                 }
@@ -46,7 +46,7 @@ namespace SolreTec.Common.Tools.Indexing
 
         private void OnDestroy()
         {
-            if (_index > 0)
+            if (_index >= 0)
             {
                 Unbind();
             }

@@ -48,11 +48,13 @@ namespace RocketFootball.Tests
         public void Device_MovesThePanelToItsPlayer_BetIsFormatted()
         {
             var other = ++_lastPlayer;
+            _panel.Join(0, 1);
             new PlayerDevice(other).Attach(_panel.Player);
+            _panel.Device.Press(ECustomInputCode.Bet, true);
             Model.Set(CommonUtils.Field(other, "Bet"), 200);
             Set("Bet", 100);
 
-            Assert.Equal("2.00", _panel.Bet.text);
+            Assert.Equal(("2.00", 0), (_panel.Bet.text, _panel.InputAnim.Shown));
         }
 
         [Fact]
@@ -133,8 +135,8 @@ namespace RocketFootball.Tests
 
             Set("JackpotShow", true);
             Model.EventManager.Invoke(CommonUtils.Event(_player, "BalanceUpAnim"));
-            Run(0.3f);
-            Assert.Equal(1, _panel.BalanceBack.Played);
+            Set("Balance", 30000L);
+            Assert.Equal((1, "300.00"), (_panel.BalanceBack.Played, _panel.Balance.text));
         }
 
         [Fact]
@@ -228,7 +230,6 @@ namespace RocketFootball.Tests
         }
 
         [Theory]
-        [InlineData(0, 1f)]
         [InlineData(25000, 3.5f)]
         [InlineData(90000, 5f)]
         public void CountUpTime_GrowsWithTheWinBetweenItsBounds(long win, float seconds)

@@ -1,5 +1,3 @@
-using System;
-
 namespace RocketFootball.Data
 {
     public static class FootballCfg

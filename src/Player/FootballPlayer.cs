@@ -226,14 +226,14 @@ namespace RocketFootball.UI.Player
 
         protected void OnBalanceUpAnim()
         {
-            SetLocalBalanceBlock(true);
-
             float timeTextAnim = 0.5f;
 
             if (_footballStatus == EPilotPlayerStateType.Win || _footballStatus == EPilotPlayerStateType.WinInfo || _footballStatus == EPilotPlayerStateType.Jp)
             {
                 return;
             }
+
+            SetLocalBalanceBlock(true);
 
             Path = CPath.Create()
                 .Action(() =>
@@ -443,7 +443,7 @@ namespace RocketFootball.UI.Player
         {
             if (Index != device.PlayerIndex)
             {
-                if (Index > 0)
+                if (Index >= 0)
                 {
                     UnBind();
                 }
