@@ -46,21 +46,21 @@ namespace RocketFootball.UI.Player
         public CanvasGroup alpha;
 
         private List<EPilotPlayerStateType> _currentTypes = new List<EPilotPlayerStateType>();
-        private EPilotPlayerStateType _cashedType;
+        private EPilotPlayerStateType _cachedType;
         private bool _needShowBall;
         public void SetState(EPilotPlayerStateType panelType)
         {
             if(panelType != EPilotPlayerStateType.NewBall)
             {
-                _cashedType = panelType;
+                _cachedType = panelType;
                 if (_needShowBall)
                 {
                     return;
                 }
             }
             
-            var panels = items.FirstOrDefault(t=>t.types.Contains(panelType));
-            var newTypes = panels?.types;
+            var item = items.FirstOrDefault(t=>t.types.Contains(panelType));
+            var newTypes = item?.types;
             
             if (_currentTypes == newTypes)
             {
@@ -146,7 +146,7 @@ namespace RocketFootball.UI.Player
                 return;
             }
 
-            SetState(_cashedType);
+            SetState(_cachedType);
         }
         
     }
