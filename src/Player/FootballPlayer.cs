@@ -88,7 +88,7 @@ namespace RocketFootball.UI.Player
         {
             AddAwake(AwakeThis);
             
-            AddStart(_StartThis);
+            AddStart(StartThis);
 
             AddDestroy(UnBind);
         }
@@ -105,7 +105,7 @@ namespace RocketFootball.UI.Player
         private bool BalanceUpdateBlock => Model.GetBool(CommonUtils.Field(Index, "BalanceUpdateBlock")) || _localBalanceUpdateBlock;
 
         
-        protected void _StartThis()
+        protected void StartThis()
         {
             OnBetChanged();
             OnBalanceChanged();
