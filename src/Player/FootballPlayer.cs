@@ -302,9 +302,7 @@ namespace RocketFootball.UI.Player
 
         private void OnBetChanged()
         {
-            string totalBetText = GameUtils.GetFormattedValueString(Bet, Currency);
-
-            _tBet.text = totalBetText;
+            _tBet.text = GameUtils.GetFormattedValueString(Bet, Currency);
         }
 
 
