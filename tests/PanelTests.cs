@@ -136,6 +136,7 @@ namespace RocketFootball.Tests
             Set("JackpotShow", true);
             Model.EventManager.Invoke(CommonUtils.Event(_player, "BalanceUpAnim"));
             Set("Balance", 30000L);
+            Run(0.3f);
             Assert.Equal((1, "300.00"), (_panel.BalanceBack.Played, _panel.Balance.text));
         }
 
